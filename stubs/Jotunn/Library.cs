@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx.Logging;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using UnityEngine;
@@ -86,13 +85,9 @@ namespace Jotunn.Managers
     {
         public static SkillManager Instance { get; } = new SkillManager();
 
-        readonly Dictionary<Skills.SkillType, SkillConfig> skills = new Dictionary<Skills.SkillType, SkillConfig>();
-
         public Skills.SkillType AddSkill(SkillConfig skillConfig)
         {
             var uid = skillConfig.UID;
-            skills[uid] = skillConfig;
-            Skills.s_skillDefs.RemoveAll(d => d.m_skill == uid);
             Skills.s_skillDefs.Add(new Skills.SkillDef
             {
                 m_skill = uid,
@@ -110,17 +105,9 @@ namespace Jotunn.Managers
 
         public static event Action OnVanillaPrefabsAvailable;
 
-        static readonly ManualLogSource Log = BepInEx.Logging.Logger.CreateLogSource("Jotunn");
         GameObject container;
 
-        internal static void InvokeVanillaPrefabsAvailable()
-        {
-            foreach (Action handler in OnVanillaPrefabsAvailable?.GetInvocationList() ?? new Delegate[0])
-            {
-                try { handler(); }
-                catch (Exception e) { Log.LogError($"OnVanillaPrefabsAvailable handler {handler.Method.DeclaringType}.{handler.Method.Name} failed: {e}"); }
-            }
-        }
+        internal static void InvokeVanillaPrefabsAvailable() => OnVanillaPrefabsAvailable?.Invoke();
 
         public GameObject CreateClonedPrefab(string name, string baseName)
         {
@@ -147,7 +134,6 @@ namespace Jotunn.Managers
             var shared = customItem.ItemDrop.m_itemData.m_shared;
             shared.m_name = customItem.ItemConfig.Name;
             shared.m_description = customItem.ItemConfig.Description;
-            items.RemoveAll(i => i.ItemPrefab.name == customItem.ItemPrefab.name);
             items.Add(customItem);
             if (ObjectDB.instance) Register(customItem, ObjectDB.instance);
         }

@@ -12,7 +12,6 @@ namespace Jotunn
 
         void Awake()
         {
-            if (Harmony.HasAnyPatches(ModGuid)) return;
             new Harmony(ModGuid).Patch(AccessTools.Method(typeof(ObjectDB), "Awake"),
                 postfix: new HarmonyMethod(typeof(Main), nameof(ObjectDBAwake)));
         }
