@@ -26,6 +26,7 @@ namespace FenreNix.EquipmentSlots.Slots
                                   : grid == character;
                 if (handled)
                 {
+                    DragFlagPatch.Active = false;
                     player.ToggleEquipped(item);
                 }
                 __result = handled;

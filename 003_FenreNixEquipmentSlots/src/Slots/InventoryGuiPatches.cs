@@ -53,7 +53,9 @@ namespace FenreNix.EquipmentSlots.Slots
             var inventory = grid.GetInventory();
             if (inventory == EquipmentStorage.Get())
             {
-                // Shift-click on an equipment slot item unequips it, which moves it back out.
+                // Shift-click on an equipment slot item unequips it, which moves it back out; the
+                // click flag is cleared so UnequipFlowPatch lets this unequip through.
+                DragFlagPatch.Active = false;
                 player.ToggleEquipped(item);
                 return false;
             }
@@ -96,8 +98,8 @@ namespace FenreNix.EquipmentSlots.Slots
         public static bool Active;
 
         /// <summary>
-        /// Runs first so that the flag is already set when ShiftClickPatch's equip toggling reaches
-        /// UnequipFlowPatch.
+        /// Runs first so that the flag is already set when the click is handled; the plugin's own
+        /// unequips (shift-click, drop out of the slots) clear it before they toggle.
         /// </summary>
         [HarmonyPriority(Priority.First)]
         private static void Prefix()
