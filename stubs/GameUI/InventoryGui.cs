@@ -56,12 +56,6 @@ public class InventoryGui : MonoBehaviour
             grid.m_onEnter = g.OnEnterElement;
             grid.CanDropDragOntoItem = g.CanDropDragOntoItem;
         }
-        g.m_takeAllButton.onClick.AddListener(() =>
-        {
-            var inv = g.m_currentContainer.GetInventory();
-            foreach (var item in inv.GetAllItems().ToArray()) Player.m_localPlayer.GetInventory().MoveItemToThis(inv, item);
-        });
-        g.m_stackAllButton.onClick.AddListener(() => g.m_currentContainer.StackAll());
         return g;
     }
 
