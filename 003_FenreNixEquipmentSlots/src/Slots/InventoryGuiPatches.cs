@@ -53,8 +53,8 @@ namespace FenreNix.EquipmentSlots.Slots
             var inventory = grid.GetInventory();
             if (inventory == EquipmentStorage.Get())
             {
-                // Shift-click on an equipment slot item unequips it, which moves it back out; the
-                // click flag is cleared so UnequipFlowPatch lets this unequip through.
+                // Shift-click on an equipment slot item unequips it, which moves it back out.
+                // The click flag is cleared so UnequipFlowPatch lets this unequip through.
                 DragFlagPatch.Active = false;
                 player.ToggleEquipped(item);
                 return false;
