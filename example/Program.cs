@@ -16,21 +16,13 @@ var player = GameHost.Start("BepInEx/config", typeof(HaulingPlugin).Assembly, ty
 var inventory = player.GetInventory();
 var gui = InventoryGui.instance;
 
-void Frames(int count) { for (var i = 0; i < count; i++) EngineLoop.Update(); }
-void Press(params KeyCode[] keys)
-{
-    foreach (var key in keys) Input.SetKey(key, true);
-    Frames(1);
-    foreach (var key in keys) Input.SetKey(key, false);
-    Frames(1);
-}
 string Items(Inventory inv) => string.Join(", ", inv.GetAllItems().Select(i =>
     $"{i.m_shared.m_name} x{i.m_stack} at {i.m_gridPos.x},{i.m_gridPos.y}{(i.m_equipped ? " (worn)" : "")}"));
 void Say(string text) => Console.WriteLine("> " + text);
 void ShowGrids()
 {
     gui.Show();
-    Frames(1);
+    GameHost.Frames(1);
     foreach (var grid in gui.GetComponentsInChildren<InventoryGrid>().Where(g => g.GetInventory() != null))
         Say($"{grid.GetInventory().GetName()}: {Items(grid.GetInventory())}");
     gui.Hide();
@@ -59,15 +51,15 @@ inventory.AddItem("ArrowFlint", 10);
 inventory.AddItem("CookedMeat", 3);
 inventory.AddItem("HelmetLeather", 1);
 gui.Show();
-Frames(1);
+GameHost.Frames(1);
 Input.SetKey(KeyCode.LeftShift, true);
 foreach (var item in inventory.GetAllItems().ToList())
     gui.m_playerGrid.OnLeftClick(item.m_gridPos);
 Input.SetKey(KeyCode.LeftShift, false);
 gui.Hide();
 ShowGrids();
-Press(KeyCode.LeftAlt, KeyCode.Alpha2);
-Press(KeyCode.Z);
+GameHost.Press(KeyCode.LeftAlt, KeyCode.Alpha2);
+GameHost.Press(KeyCode.Z);
 ShowGrids();
 Say($"equipped arrows: {player.GetAmmoItem()?.m_shared.m_name}; eaten: {string.Join(", ", player.m_foods.Select(f => f.m_name))}");
 
@@ -78,16 +70,16 @@ inventory.AddItem("Wood", 50);
 var locked = inventory.AddItem("Wood", 10);
 inventory.AddItem("Resin", 5);
 gui.Show();
-Frames(1);
+GameHost.Frames(1);
 Input.SetKey(KeyCode.LeftAlt, true);
 Input.SetKey(KeyCode.Mouse0, true);
 gui.m_playerGrid.OnLeftClick(locked.m_gridPos);
 Input.SetKey(KeyCode.LeftAlt, false);
 Input.SetKey(KeyCode.Mouse0, false);
-Frames(1);
+GameHost.Frames(1);
 Say($"padlock shown on cell {locked.m_gridPos.x},{locked.m_gridPos.y}: {gui.m_playerGrid.GetElement(locked.m_gridPos.x, locked.m_gridPos.y).transform.Find("QuickStackLock")?.gameObject.activeSelf == true}");
 gui.Hide();
-Press(KeyCode.LeftControl, KeyCode.G);
+GameHost.Press(KeyCode.LeftControl, KeyCode.G);
 Say("chest: " + Items(chest.GetInventory()));
 Say("inventory: " + Items(inventory));
 

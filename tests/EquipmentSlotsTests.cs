@@ -87,7 +87,7 @@ namespace FenreNix.Tests
             var helmet = Equip("HelmetLeather");
             Assert.Same(helmet, Gear.GetItemAt(0, 0));
             Assert.DoesNotContain(helmet, Inv.m_inventory);
-            World.Frames(3);
+            GameHost.Frames(3);
             Assert.Same(helmet, player.m_helmetItem);
             Assert.True(helmet.m_equipped);
 
@@ -114,7 +114,7 @@ namespace FenreNix.Tests
             var kinds = new[] { "HelmetLeather", "CapeDeerHide", "ArmorLeatherChest", "BeltStrength", "ArmorLeatherLegs", "TrinketStone", "NathansQuiver", "NathansFoodbag" };
             foreach (var kind in kinds.Reverse()) Equip(kind);
             Assert.Equal(kinds, Enumerable.Range(0, 8).Select(i => Gear.GetItemAt(i % 2, i / 2).m_dropPrefab.name));
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.Equal(6, new[] { player.m_helmetItem, player.m_shoulderItem, player.m_chestItem, player.m_utilityItem, player.m_legItem, player.m_trinketItem }.Count(Gear.m_inventory.Contains));
         }
 
@@ -154,7 +154,7 @@ namespace FenreNix.Tests
             Bags.Quiver.EquippedInventory().RemoveItem(arrows);
 
             player.Load(new ZPackage(pkg.GetBase64()));
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.Equal("HelmetLeather", Gear.GetItemAt(0, 0).m_dropPrefab.name);
             Assert.Same(Gear.GetItemAt(0, 0), player.m_helmetItem);
             Assert.Equal(40, Bags.Quiver.GetInventory(Gear.GetItemAt(0, 3)).GetItemAt(0, 0).m_stack);
@@ -198,9 +198,7 @@ namespace FenreNix.Tests
             Equip("NathansQuiver");
             var helmet = World.Give("HelmetLeather");
             var arrows = World.Give("ArrowWood", 20);
-            var gui = InventoryGui.instance;
-            gui.Show();
-            World.Frames(1);
+            var gui = World.OpenInventory();
             Input.SetKey(KeyCode.LeftShift, true);
             gui.m_playerGrid.OnLeftClick(helmet.m_gridPos);
             gui.m_playerGrid.OnLeftClick(arrows.m_gridPos);
@@ -215,8 +213,7 @@ namespace FenreNix.Tests
         public void ShiftClickOrDragOutOfASlotMovesTheItemBackToTheInventory()
         {
             var helmet = Equip("HelmetLeather");
-            InventoryGui.instance.Show();
-            World.Frames(1);
+            World.OpenInventory();
             Input.SetKey(KeyCode.LeftShift, true);
             Panels.EquipmentPanel.Grid.OnLeftClick(new Vector2i(0, 0));
             Assert.Equal(new[] { helmet }, Inv.m_inventory);
@@ -235,9 +232,7 @@ namespace FenreNix.Tests
             Equip("NathansFoodbag");
             var helmet = World.Give("HelmetLeather");
             var arrows = World.Give("ArrowWood", 20);
-            var gui = InventoryGui.instance;
-            gui.Show();
-            World.Frames(1);
+            var gui = World.OpenInventory();
             gui.m_playerGrid.OnLeftClick(arrows.m_gridPos);
             Panels.FoodbagPanel.Grid.OnLeftClick(new Vector2i(0, 0));
             Assert.Empty(Bags.Foodbag.EquippedInventory().GetAllItems());
@@ -282,7 +277,7 @@ namespace FenreNix.Tests
             Assert.False(helmet.m_equipped || quiver.m_equipped);
 
             foreach (var item in tomb.GetAllItems().ToList()) Inv.MoveItemToThis(tomb, item);
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.Same(helmet, Gear.GetItemAt(0, 0));
             Assert.Same(quiver, Gear.GetItemAt(0, 3));
             Assert.Same(helmet, player.m_helmetItem);

@@ -35,9 +35,9 @@ namespace FenreNix.Tests
         void Tab(ButtonControl button)
         {
             button.SetPressed(true);
-            World.Frames(1);
+            GameHost.Frames(1);
             button.SetPressed(false);
-            World.Frames(1);
+            GameHost.Frames(1);
         }
 
         UIGroupHandler Focused => gui.m_uiGroups.Concat(Panels.All.Select(p => p.Group)).Single(g => g?.IsActive == true);
@@ -47,17 +47,17 @@ namespace FenreNix.Tests
         {
             var bag = Wear("NathansFoodbag", "CookedMeat");
             Input.SetKey(KeyCode.Z, true);
-            World.Frames(3);
+            GameHost.Frames(3);
             Input.SetKey(KeyCode.Z, false);
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.Equal(9, bag.GetItemAt(0, 0).m_stack);
             Assert.Equal("Cooked meat", Assert.Single(player.m_foods).m_name);
-            World.Press(KeyCode.V);
+            GameHost.Press(KeyCode.V);
             player.m_takeInput = false;
-            World.Press(KeyCode.Z);
+            GameHost.Press(KeyCode.Z);
             player.m_takeInput = true;
             player.UnequipItem(Bags.Foodbag.FindEquipped());
-            World.Press(KeyCode.Z);
+            GameHost.Press(KeyCode.Z);
             Assert.Single(player.m_foods);
             Assert.Equal(9, bag.GetItemAt(0, 0).m_stack);
         }
@@ -66,19 +66,19 @@ namespace FenreNix.Tests
         public void ArrowKeyEquipsTheArrowsOfItsQuiverSlot()
         {
             var quiver = Wear("NathansQuiver", "ArrowWood", "ArrowFlint");
-            World.Press(KeyCode.LeftAlt, KeyCode.Alpha1);
+            GameHost.Press(KeyCode.LeftAlt, KeyCode.Alpha1);
             Assert.Same(quiver.GetItemAt(0, 0), player.GetAmmoItem());
             Assert.Equal("Arrows: Wood arrow (10)", World.LastMessage);
-            World.Press(KeyCode.LeftAlt, KeyCode.Alpha2);
+            GameHost.Press(KeyCode.LeftAlt, KeyCode.Alpha2);
             Assert.Equal("Arrows: Flint arrow (10)", World.LastMessage);
             var shown = MessageHud.instance.m_shown.Count;
-            World.Press(KeyCode.LeftAlt, KeyCode.Alpha3);
+            GameHost.Press(KeyCode.LeftAlt, KeyCode.Alpha3);
             player.m_takeInput = false;
-            World.Press(KeyCode.LeftAlt, KeyCode.Alpha1);
+            GameHost.Press(KeyCode.LeftAlt, KeyCode.Alpha1);
             player.m_takeInput = true;
             Assert.Same(quiver.GetItemAt(1, 0), player.GetAmmoItem());
             player.UnequipItem(Bags.Quiver.FindEquipped());
-            World.Press(KeyCode.LeftAlt, KeyCode.Alpha1);
+            GameHost.Press(KeyCode.LeftAlt, KeyCode.Alpha1);
             Assert.Equal(shown, MessageHud.instance.m_shown.Count);
         }
 
@@ -88,12 +88,12 @@ namespace FenreNix.Tests
             var food = World.Give("CookedMeat", 3);
             Input.SetKey(KeyCode.LeftAlt, true);
             Input.SetKey(KeyCode.Alpha1, true);
-            World.Frames(2);
+            GameHost.Frames(2);
             Input.SetKey(KeyCode.LeftAlt, false);
             Input.SetKey(KeyCode.Alpha1, false);
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.Empty(player.m_foods);
-            World.Press(KeyCode.Alpha1);
+            GameHost.Press(KeyCode.Alpha1);
             Assert.Single(player.m_foods);
             Assert.Equal(2, food.m_stack);
         }
@@ -102,8 +102,7 @@ namespace FenreNix.Tests
         public void EquipmentPanelSitsRightOfTheInventoryWithTitlesOnEmptySlots()
         {
             player.UseItem(player.GetInventory(), World.Give("HelmetLeather"), true);
-            gui.Show();
-            World.Frames(1);
+            World.OpenInventory();
             var grid = Panels.EquipmentPanel.Grid;
             var panel = (RectTransform)grid.transform.parent;
             Assert.Equal("BribezoSlotPanel", panel.name);
@@ -120,15 +119,15 @@ namespace FenreNix.Tests
             Assert.False(Panels.QuiverPanel.IsShown || Panels.FoodbagPanel.IsShown);
             Wear("NathansQuiver");
             Wear("NathansFoodbag");
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.True(Panels.QuiverPanel.IsShown && Panels.FoodbagPanel.IsShown);
             Assert.False(Label(6).enabled);
             player.UnequipItem(Bags.Quiver.FindEquipped());
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.False(Panels.QuiverPanel.IsShown);
             Assert.True(Panels.FoodbagPanel.IsShown);
             gui.Hide();
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.False(Panels.EquipmentPanel.IsShown || Panels.FoodbagPanel.IsShown);
         }
 
@@ -137,8 +136,7 @@ namespace FenreNix.Tests
         {
             var quiver = Wear("NathansQuiver", "ArrowWood");
             var food = Wear("NathansFoodbag", "CookedMeat");
-            gui.Show();
-            World.Frames(1);
+            World.OpenInventory();
             Panels.QuiverPanel.Grid.OnRightClick(new Vector2i(0, 0));
             Assert.Same(quiver.GetItemAt(0, 0), player.GetAmmoItem());
             var meat = food.GetItemAt(0, 0);
@@ -159,7 +157,7 @@ namespace FenreNix.Tests
             var quiver = Wear("NathansQuiver", "ArrowWood", "ArrowFlint");
             Wear("NathansFoodbag");
             player.UseItem(quiver, quiver.GetItemAt(1, 0), true);
-            World.Frames(1);
+            GameHost.Frames(1);
             var gp = new Vector3[4];
             var row = new Vector3[4];
             hud.m_gpIcon.rectTransform.GetWorldCorners(gp);
@@ -181,7 +179,7 @@ namespace FenreNix.Tests
             string Key(int i) => hud.m_foodTime[i].transform.parent.Find("Bribezotime")?.GetComponent<TMP_Text>().text;
             Assert.Equal(new[] { "Z", "V", "B" }, Enumerable.Range(0, 3).Select(Key));
             hud.RebuildFood();
-            World.Frames(2);
+            GameHost.Frames(2);
             Assert.NotNull(hud.m_foodRoot.Find("BribezoArrowRow2"));
             Assert.Equal("Z", Key(0));
         }
@@ -194,7 +192,7 @@ namespace FenreNix.Tests
             Wear("NathansFoodbag");
             gui.Show(GameObject.Find("piece_chest_wood").GetComponent<Container>());
             gui.SetActiveGroup(1, false);
-            World.Frames(1);
+            GameHost.Frames(1);
             gui.SetActiveGroup(Panels.QuiverPanel.Group, false);
             Assert.Same(Panels.QuiverPanel.Group, Focused);
             var g = gui.m_uiGroups;
@@ -212,7 +210,7 @@ namespace FenreNix.Tests
             Wear("NathansQuiver");
             gui.Show();
             gui.SetActiveGroup(1, false);
-            World.Frames(1);
+            GameHost.Frames(1);
             Tab(Gamepad.current.rightShoulder);
             Assert.Same(Panels.EquipmentPanel.Group, Focused);
             gui.SetActiveGroup(2, false);
@@ -221,7 +219,7 @@ namespace FenreNix.Tests
             Tab(Gamepad.current.leftShoulder);
             Assert.Same(Panels.QuiverPanel.Group, Focused);
             player.UnequipItem(Bags.Quiver.FindEquipped());
-            World.Frames(2);
+            GameHost.Frames(2);
             Assert.Same(gui.m_inventoryGroup, Focused);
         }
     }

@@ -107,7 +107,7 @@ namespace FenreNix.Tests
             Assert.Equal(4f, other.GetSkillLevel(HaulingPlugin.HaulingSkill));
             Assert.Equal(300f, other.GetMaxCarryWeight());
             Object.Destroy(other.gameObject);
-            World.Frames(1);
+            GameHost.Frames(1);
         }
 
         [Fact]

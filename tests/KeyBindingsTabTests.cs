@@ -42,7 +42,7 @@ namespace FenreNix.Tests
         Settings Open()
         {
             Settings.instance?.Close();
-            World.Frames(1);
+            GameHost.Frames(1);
             settings = Settings.Create();
             var tab = settings.m_tabHandler.m_tabs.Last();
             tab.m_button.onClick.Invoke();
@@ -58,8 +58,8 @@ namespace FenreNix.Tests
 
         static void Hold(params KeyCode[] keys)
         {
-            World.Frames(15);
-            World.Press(keys);
+            GameHost.Frames(15);
+            GameHost.Press(keys);
         }
 
         [Fact]
@@ -143,13 +143,13 @@ namespace FenreNix.Tests
                 Assert.Equal("Alt + Left Mouse", Text(Eat1, 0));
 
                 Cell(Eat1, 0).onClick.Invoke();
-                World.Frames(15);
+                GameHost.Frames(15);
                 Input.SetKey(KeyCode.Escape, true);
-                World.Frames(1);
+                GameHost.Frames(1);
                 Input.SetKey(KeyCode.Escape, false);
                 Assert.False(Overlay.activeSelf);
                 Assert.True(s.m_navigationBlocked);
-                World.Frames(1);
+                GameHost.Frames(1);
                 Assert.False(s.m_navigationBlocked);
                 Assert.Equal(new KeyboardShortcut(KeyCode.Mouse0, KeyCode.LeftAlt), eat.Value);
 
@@ -177,21 +177,21 @@ namespace FenreNix.Tests
                 Open();
                 pad.buttonSouth.SetPressed(true);
                 Cell(Stack, 1).onClick.Invoke();
-                World.Frames(15);
+                GameHost.Frames(15);
                 pad.leftShoulder.SetPressed(true);
                 pad.rightTrigger.SetPressed(true);
-                World.Frames(1);
+                GameHost.Frames(1);
                 pad.buttonSouth.SetPressed(false);
-                World.Frames(1);
+                GameHost.Frames(1);
                 Assert.True(Overlay.activeSelf);
                 pad.buttonSouth.SetPressed(true);
-                World.Frames(1);
+                GameHost.Frames(1);
                 pad.buttonSouth.SetPressed(false);
                 pad.leftShoulder.SetPressed(false);
-                World.Frames(1);
+                GameHost.Frames(1);
                 Assert.True(Overlay.activeSelf);
                 pad.rightTrigger.SetPressed(false);
-                World.Frames(1);
+                GameHost.Frames(1);
                 Assert.False(Overlay.activeSelf);
                 Assert.Equal(new[] { GB.LeftShoulder, GB.RightTrigger, GB.ButtonSouth }, binding.GamepadButtons);
                 Assert.Equal("LB + RT + A", Text(Stack, 1));

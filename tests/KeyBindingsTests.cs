@@ -65,29 +65,29 @@ namespace FenreNix.Tests
             Input.SetKey(KeyCode.LeftControl, true);
             Input.SetKey(KeyCode.J, true);
             Assert.True(shortcut.IsDown() && shortcut.IsPressed() && code.IsDown() && code.IsPressed());
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.False(shortcut.IsDown() || code.IsDown());
             Assert.True(shortcut.IsPressed() && code.IsPressed());
             Input.SetKey(KeyCode.H, false);
             Input.SetKey(KeyCode.J, false);
             Assert.True(shortcut.IsUp() && code.IsUp());
             Input.SetKey(KeyCode.LeftControl, false);
-            World.Frames(1);
+            GameHost.Frames(1);
 
             var pad = Gamepad.current = new Gamepad();
             pad.rightTrigger.SetPressed(true);
             Assert.False(shortcut.IsDown() || shortcut.IsPressed());
-            World.Frames(1);
+            GameHost.Frames(1);
             pad.leftTrigger.SetPressed(true);
             pad.buttonNorth.SetPressed(true);
             Assert.True(shortcut.IsDown() && shortcut.IsPressed() && code.IsDown());
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.False(shortcut.IsDown() || shortcut.IsUp());
             Assert.True(shortcut.IsPressed());
             pad.rightTrigger.SetPressed(false);
             Assert.True(shortcut.IsUp());
             Assert.False(shortcut.IsPressed());
-            World.Frames(1);
+            GameHost.Frames(1);
             pad.leftTrigger.SetPressed(false);
             Assert.False(shortcut.IsUp());
             pad.buttonNorth.SetPressed(false);
@@ -165,10 +165,10 @@ namespace FenreNix.Tests
                 World.Give("Stone", 5);
                 var pad = Gamepad.current = new Gamepad();
                 pad.selectButton.SetPressed(true);
-                World.Frames(1);
+                GameHost.Frames(1);
                 Assert.Equal(1, chest.GetAllItems().Sum(i => i.m_stack));
                 pad.dpad.down.SetPressed(true);
-                World.Frames(1);
+                GameHost.Frames(1);
                 Assert.Equal(6, chest.GetAllItems().Sum(i => i.m_stack));
                 Assert.Empty(player.GetInventory().GetAllItems());
             }
@@ -219,7 +219,7 @@ namespace FenreNix.Tests
             Input.SetKey(KeyCode.O, true);
             Input.SetKey(KeyCode.P, true);
             Assert.True(failedQs.IsDown() && ownQs.IsDown() && failedEs.IsDown() && ownEs.IsDown());
-            World.Frames(1);
+            GameHost.Frames(1);
             Assert.True(failedQs.IsPressed() && ownQs.IsPressed() && failedEs.IsPressed() && ownEs.IsPressed());
             Input.SetKey(KeyCode.O, false);
             Input.SetKey(KeyCode.P, false);

@@ -26,7 +26,7 @@ namespace FenreNix.Tests
         {
             foreach (var c in chests) c.GetInventory().m_inventory.Clear();
             foreach (var c in chests.Where(c => c.name == "chest")) Object.Destroy(c.gameObject);
-            World.Frames(1);
+            GameHost.Frames(1);
         }
 
         void LockClick(InventoryGrid grid, Vector2i pos)
@@ -36,7 +36,7 @@ namespace FenreNix.Tests
             grid.OnLeftClick(pos);
             Input.SetKey(KeyCode.LeftAlt, false);
             Input.SetKey(KeyCode.Mouse0, false);
-            World.Frames(1);
+            GameHost.Frames(1);
         }
 
         int Count(string prefab, Inventory inv = null) =>
@@ -75,7 +75,7 @@ namespace FenreNix.Tests
             World.Give("Wood", 10);
             World.Give("Resin", 5);
             World.Give("DeerHide", 3);
-            World.Press(KeyCode.LeftControl, KeyCode.G);
+            GameHost.Press(KeyCode.LeftControl, KeyCode.G);
             Assert.Equal(31, Count("Stone", chest.GetInventory()));
             Assert.Equal(11, Count("Wood", near.GetInventory()));
             Assert.Equal(1, Count("Resin", far.GetInventory()));
@@ -93,14 +93,14 @@ namespace FenreNix.Tests
             try
             {
                 player.transform.position = new Vector3(100f, 0f, 0f);
-                World.Press(KeyCode.LeftControl, KeyCode.G);
+                GameHost.Press(KeyCode.LeftControl, KeyCode.G);
                 Assert.Equal("No chests nearby", World.LastMessage);
                 player.transform.position = Vector3.zero;
                 player.m_takeInput = false;
-                World.Press(KeyCode.LeftControl, KeyCode.G);
+                GameHost.Press(KeyCode.LeftControl, KeyCode.G);
                 player.m_takeInput = true;
                 QuickStackPlugin.Enabled.Value = false;
-                World.Press(KeyCode.LeftControl, KeyCode.G);
+                GameHost.Press(KeyCode.LeftControl, KeyCode.G);
                 Assert.Equal(10, Count("Stone"));
                 Assert.Single(MessageHud.instance.m_shown);
             }
@@ -116,8 +116,7 @@ namespace FenreNix.Tests
         public void LockShortcutClickTogglesLockAndPadlock()
         {
             var stone = World.Give("Stone", 10);
-            Gui.Show();
-            World.Frames(1);
+            World.OpenInventory();
             LockClick(Gui.m_playerGrid, stone.m_gridPos);
             Assert.Equal("Stone locked", World.LastMessage);
             Assert.Null(Gui.m_dragItem);
@@ -140,7 +139,7 @@ namespace FenreNix.Tests
             World.Give("Stone", 5);
             chest.GetInventory().AddItem("Stone", 1);
             ItemLock.Toggle(locked);
-            World.Press(KeyCode.LeftControl, KeyCode.G);
+            GameHost.Press(KeyCode.LeftControl, KeyCode.G);
             Assert.Equal(6, Count("Stone", chest.GetInventory()));
             Assert.Equal(new[] { locked }, player.GetInventory().GetAllItems());
             Assert.Equal(50, locked.m_stack);
@@ -154,7 +153,7 @@ namespace FenreNix.Tests
             var stone = World.Give("Stone", 10);
             ItemLock.Toggle(stone);
             Gui.Show(chest);
-            World.Frames(1);
+            GameHost.Frames(1);
             LockClick(Gui.m_containerGrid, inChest.m_gridPos);
             Assert.Same(inChest, Gui.m_dragItem);
             Assert.False(ItemLock.IsLocked(inChest));

@@ -35,22 +35,15 @@ namespace FenreNix.Tests
             p.m_skills = new Skills();
             p.m_foods.Clear();
             MessageHud.instance.m_shown.Clear();
-            Frames(1);
+            GameHost.Frames(1);
             return p;
         }
 
-        public static void Frames(int count)
+        public static InventoryGui OpenInventory()
         {
-            for (var i = 0; i < count; i++) EngineLoop.Update();
-        }
-
-        // Holds the keys for one frame, then lets them go.
-        public static void Press(params KeyCode[] keys)
-        {
-            foreach (var key in keys) Input.SetKey(key, true);
-            Frames(1);
-            foreach (var key in keys) Input.SetKey(key, false);
-            Frames(1);
+            InventoryGui.instance.Show();
+            GameHost.Frames(1);
+            return InventoryGui.instance;
         }
 
         public static ItemDrop.ItemData Give(string prefab, int stack = 1) => Player.GetInventory().AddItem(prefab, stack);

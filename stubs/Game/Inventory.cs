@@ -82,11 +82,17 @@ public class Inventory
         return true;
     }
 
-    public ItemDrop.ItemData AddItem(string name, int stack)
+    static ItemDrop.ItemData FromPrefab(string name)
     {
         var prefab = ObjectDB.instance.GetItemPrefab(name);
         var item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
         item.m_dropPrefab = prefab;
+        return item;
+    }
+
+    public ItemDrop.ItemData AddItem(string name, int stack)
+    {
+        var item = FromPrefab(name);
         item.m_stack = stack;
         if (!AddItem(item)) return null;
         return m_inventory.Contains(item) ? item : m_inventory.Last(s => s.m_shared.m_name == item.m_shared.m_name);
@@ -206,9 +212,7 @@ public class Inventory
         m_inventory.Clear();
         for (int n = pkg.ReadInt(); n > 0; n--)
         {
-            var prefab = ObjectDB.instance.GetItemPrefab(pkg.ReadString());
-            var item = prefab.GetComponent<ItemDrop>().m_itemData.Clone();
-            item.m_dropPrefab = prefab;
+            var item = FromPrefab(pkg.ReadString());
             item.m_stack = pkg.ReadInt();
             int x = pkg.ReadInt(), y = pkg.ReadInt();
             item.m_equipped = pkg.ReadBool();

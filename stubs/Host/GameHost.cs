@@ -25,4 +25,18 @@ public static class GameHost
         new GameObject("piece_chest_wood", typeof(Piece), typeof(Container)).transform.position = new Vector3(3f, 0f, 0f);
         return Player.m_localPlayer;
     }
+
+    public static void Frames(int count)
+    {
+        for (var i = 0; i < count; i++) EngineLoop.Update();
+    }
+
+    // Holds the keys for one frame, then lets them go.
+    public static void Press(params KeyCode[] keys)
+    {
+        foreach (var key in keys) Input.SetKey(key, true);
+        Frames(1);
+        foreach (var key in keys) Input.SetKey(key, false);
+        Frames(1);
+    }
 }

@@ -54,7 +54,8 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var c) ? c : o;
-            if (v is UnityEventBase || v is Delegate) return v is Delegate ? Skip : Activator.CreateInstance(v.GetType());
+            if (v is Delegate) return Skip;
+            if (v is UnityEventBase) return Activator.CreateInstance(v.GetType());
             var t = v.GetType();
             if (t.IsValueType || v is string) return v;
             if (v is Array a)
