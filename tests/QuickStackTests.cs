@@ -147,6 +147,31 @@ namespace FenreNix.Tests
         }
 
         [Fact]
+        public void EnabledOffHidesThePadlocksAndLetsStackAllMoveALockedItem()
+        {
+            var stone = World.Give("Stone", 40);
+            ItemLock.Toggle(stone);
+            chest.GetInventory().AddItem("Stone", 1);
+            World.OpenInventory();
+            var padlock = Gui.m_playerGrid.GetElement(0, 0).transform.Find("QuickStackLock");
+            Assert.True(padlock.gameObject.activeSelf);
+            try
+            {
+                QuickStackPlugin.Enabled.Value = false;
+                GameHost.Frames(1);
+                Assert.False(padlock.gameObject.activeSelf);
+                chest.StackAll();
+                Assert.Equal(41, Count("Stone", chest.GetInventory()));
+                Assert.True(ItemLock.IsLocked(stone));
+            }
+            finally
+            {
+                QuickStackPlugin.Enabled.Value = true;
+                Remove(chest);
+            }
+        }
+
+        [Fact]
         public void LocksLiveOnlyInThePlayersGrid()
         {
             var inChest = chest.GetInventory().AddItem("Wood", 3);

@@ -55,7 +55,6 @@ namespace FenreNix.QuickStack
         {
             Player player = Player.m_localPlayer;
             Inventory inventory = __instance.GetInventory();
-            if (!QuickStackPlugin.Enabled.Value) return;
             if (player == null || inventory == null) return;
 
             // Only your own inventory. Locks are never set outside it, but defending against a item
@@ -65,9 +64,9 @@ namespace FenreNix.QuickStack
             foreach (InventoryElement element in __instance.m_elements)
             {
                 ItemDrop.ItemData item = inventory.GetItemAt(element.Position.x, element.Position.y);
-                // Cells of other inventories, or empty cells, are never wanted, so any padlock
-                // there is hidden.
-                bool wanted = yours && ItemLock.IsLocked(item);
+                // Cells of other inventories, or empty cells, or any cell while the mod is off, are
+                // never wanted, so any padlock there is hidden.
+                bool wanted = QuickStackPlugin.Enabled.Value && yours && ItemLock.IsLocked(item);
 
                 // Find before creating: this runs on every GUI update.
                 Transform existing = element.transform.Find(OverlayName);
@@ -134,7 +133,7 @@ namespace FenreNix.QuickStack
     }
 
     /// <summary>
-    /// Marks the span of Inventory.StackAll, the only time locked items are treated as equipped.
+    /// Marks the span of Inventory.StackAll while the mod is on, the only time locked items are treated as equipped.
     /// </summary>
     [HarmonyPatch(typeof(Inventory), nameof(Inventory.StackAll))]
     internal static class StackAllScopePatch
@@ -142,7 +141,7 @@ namespace FenreNix.QuickStack
         // Read by LockedLooksEquippedPatch, which makes it a no-op everywhere else.
         internal static bool Active;
 
-        private static void Prefix() => Active = true;
+        private static void Prefix() => Active = QuickStackPlugin.Enabled.Value;
 
         /// <summary>
         /// A Finalizer runs even when StackAll throws, so Active can never stay stuck at true.
