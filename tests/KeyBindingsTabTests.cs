@@ -223,6 +223,9 @@ namespace FenreNix.Tests
             var eatBinding = Binding(Eat1);
             var eatPad = eatBinding.GamepadButtons.ToArray();
             var (eatKey, stackKey) = (eat.Value, stack.Value);
+            var heard = default(KeyboardShortcut);
+            System.Action listen = () => heard = eat.Value;
+            eatBinding.Changed += listen;
             try
             {
                 eat.Value = new KeyboardShortcut(KeyCode.P);
@@ -239,6 +242,7 @@ namespace FenreNix.Tests
                 s.m_backButton.onClick.Invoke();
                 Assert.Null(Settings.instance);
                 Assert.Equal(new KeyboardShortcut(KeyCode.P), eat.Value);
+                Assert.Equal(new KeyboardShortcut(KeyCode.P), heard);
                 Assert.Equal(new[] { GB.Start }, eatBinding.GamepadButtons);
                 Assert.Equal(new KeyboardShortcut(KeyCode.H), stack.Value);
 
@@ -253,6 +257,7 @@ namespace FenreNix.Tests
             }
             finally
             {
+                eatBinding.Changed -= listen;
                 eat.Value = eatKey;
                 stack.Value = stackKey;
                 eatBinding.SetGamepadChord(eatPad);

@@ -99,6 +99,7 @@ namespace FenreNix.KeyBindings
             {
                 pair.Key.Source.Restore(pair.Value.Key);
                 pair.Key.SetGamepadChord(pair.Value.Gamepad);
+                pair.Key.NotifyChanged();
             }
         }
 

@@ -92,7 +92,7 @@ namespace FenreNix.EquipmentSlots.Quiver
 
         private static byte[] ReadResource(string name)
         {
-            // The name must be the full manifest resource name, namespace prefix included.
+            // The name must be the manifest resource name that the project file gives the image.
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(name))
             {
                 if (stream == null)
