@@ -69,7 +69,7 @@ internal static class GamepadInput
     /// <summary>Every bindable button held right now, in tab order, never more than a chord's worth.</summary>
     public static List<GamepadButton> HeldNow() => Bindable.Where(IsPressed).Take(MaxChord).ToList();
 
-    /// <summary>"BackButton + DPadDown", in the chord's order.</summary>
+    /// <summary>"View + D-pad Down", in the chord's order.</summary>
     public static string Name(IReadOnlyList<GamepadButton> chord) =>
         chord == null || chord.Count == 0 ? "-" : string.Join(" + ", chord.Select(Name));
 

@@ -81,7 +81,7 @@ public static class KeyBindings
     static GamepadButton[] Single(GamepadButton button) => button == GamepadButton.None ? ChordText.None : new[] { button };
 }
 
-/// <summary>"BackButton+DPadDown" and back. Buttons are joined by +; "None" stands for the empty chord.</summary>
+/// <summary>"Select+DPadDown" and back. Buttons are joined by +; "None" stands for the empty chord.</summary>
 static class ChordText
 {
     /// <summary>The empty chord.</summary>

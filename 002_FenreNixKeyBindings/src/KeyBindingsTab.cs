@@ -490,7 +490,7 @@ namespace FenreNix.KeyBindings
             {
                 // The chord is capped at three buttons. Presses past that are dropped silently,
                 // and a button is never added twice.
-                if (!_ignoredPad.Contains(button) && !_capturedPad.Contains(button) && _capturedPad.Count < 3)
+                if (!_ignoredPad.Contains(button) && !_capturedPad.Contains(button) && _capturedPad.Count < GamepadInput.MaxChord)
                     _capturedPad.Add(button);
             }
 
