@@ -112,7 +112,7 @@ namespace FenreNix.EquipmentSlots
                 }
                 var apiLevel = (int)apiVersion.GetRawConstantValue();
                 // A gamepad string such as "LB+A" names a combination; API 2 takes it whole.
-                var group = defaultGamepad ?? "None";
+                var gamepad = defaultGamepad ?? "None";
 
                 // Multi-button overload (API 2).
                 if (apiLevel >= 2)
@@ -122,7 +122,7 @@ namespace FenreNix.EquipmentSlots
                     var combo = bindingsType.GetMethod("Register", new[] { typeof(PluginInfo), entry.GetType(), typeof(string), typeof(string) });
                     if (combo != null)
                     {
-                        return combo.Invoke(null, new object[] { plugin.Info, entry, label, group });
+                        return combo.Invoke(null, new object[] { plugin.Info, entry, label, gamepad });
                     }
                 }
 
@@ -132,7 +132,7 @@ namespace FenreNix.EquipmentSlots
                 {
                     // Only the part before the first '+' is kept, and the parse ignores case; an
                     // unknown name throws ArgumentException.
-                    button = System.Enum.Parse(buttonType, group.Split('+')[0].Trim(), true);
+                    button = System.Enum.Parse(buttonType, gamepad.Split('+')[0].Trim(), true);
                 }
                 catch (System.ArgumentException)
                 {

@@ -140,7 +140,7 @@ namespace FenreNix.EquipmentSlots.Quiver
                 _sourceRows[i] = (RectTransform)source;
                 // The source position is stored once so the offsets added later never build up
                 // from frame to frame.
-                _sourcePositions[i] = ((RectTransform)source).anchoredPosition;
+                _sourcePositions[i] = _sourceRows[i].anchoredPosition;
                 _arrowRows[i] = arrowRow;
                 _arrowIcons[i] = arrowRow.GetComponentsInChildren<Image>(true).First(img => img.gameObject != arrowRow);
                 _arrowLabels[i] = arrowRow.GetComponentInChildren<TMP_Text>(true);

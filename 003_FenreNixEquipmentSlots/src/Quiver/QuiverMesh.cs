@@ -119,7 +119,7 @@ namespace FenreNix.EquipmentSlots.Quiver
 
                 _v.Add(a); _v.Add(b); _v.Add(c);
                 // Every vertex samples the cell centre, so every face is a single solid colour.
-                Vector2 m = Mid(uv); _uv.Add(m); _uv.Add(m); _uv.Add(m);   // every vertex samples the cell's centre
+                Vector2 m = Mid(uv); _uv.Add(m); _uv.Add(m); _uv.Add(m);
 
                 if (flip) { _t.Add(i); _t.Add(i + 2); _t.Add(i + 1); }
                 else { _t.Add(i); _t.Add(i + 1); _t.Add(i + 2); }

@@ -86,10 +86,10 @@ namespace FenreNix.EquipmentSlots.Slots
 
         void Create(InventoryGui gui)
         {
-            var grid = gui.m_container; // the container panel, pieces cloned here
+            var container = gui.m_container; // the container panel, pieces cloned here
             // The whole container panel is duplicated so the grid keeps the game's look, prefabs
             // and input wiring.
-            var copy = UnityEngine.Object.Instantiate(grid.gameObject, grid.parent);
+            var copy = UnityEngine.Object.Instantiate(container.gameObject, container.parent);
             copy.name = "BribezoSlotPanel";
             _panel = (RectTransform)copy.transform;
             _grid = copy.GetComponentInChildren<InventoryGrid>(true);
@@ -101,13 +101,13 @@ namespace FenreNix.EquipmentSlots.Slots
                 UnityEngine.Object.Destroy(child.gameObject);
 
             // title bar: duplicate of the container name text, removing its sibling content (buttons, weight)
-            var gridSource = gui.m_containerGrid.transform;
+            var containerGrid = gui.m_containerGrid.transform;
             // Buttons and weight text are found by the sibling path of the vanilla objects, so the
             // clone must still have the source's hierarchy at this point.
-            RemoveClonedPart(grid, gridSource, gui.m_takeAllButton.transform);
-            RemoveClonedPart(grid, gridSource, gui.m_stackAllButton.transform);
-            RemoveClonedPart(grid, gridSource, gui.m_containerWeight.transform);
-            var nameClone = CloneOf(grid, gui.m_containerName.transform);
+            RemoveClonedPart(container, containerGrid, gui.m_takeAllButton.transform);
+            RemoveClonedPart(container, containerGrid, gui.m_stackAllButton.transform);
+            RemoveClonedPart(container, containerGrid, gui.m_containerWeight.transform);
+            var nameClone = CloneOf(container, gui.m_containerName.transform);
             _labelTemplate = nameClone.gameObject;
             if (_title != null)
             {
@@ -168,7 +168,7 @@ namespace FenreNix.EquipmentSlots.Slots
             // Sibling indices are taken from the original root down, which requires the panel's
             // hierarchy to still be the same as the source's.
             for (var t = original; t != source; t = t.parent) path.Push(t.GetSiblingIndex());
-            var result = _panel as Transform;
+            Transform result = _panel;
             foreach (var index in path) result = result.GetChild(index);
             return result;
         }
@@ -189,13 +189,13 @@ namespace FenreNix.EquipmentSlots.Slots
 
             // below the container panel while it is active, below the player grid otherwise
             var main = gui.m_container.gameObject.activeSelf ? gui.m_container : gui.m_player;
-            var settings = new Vector3[4];
-            main.GetWorldCorners(settings);
-            var gap = main.lossyScale.y;
+            var mainCorners = new Vector3[4];
+            main.GetWorldCorners(mainCorners);
+            var mainScale = main.lossyScale.y;
             // Left placements use the bottom-left corner of the reference panel, and right ones
             // its bottom-right.
-            var corner = _placement == PanelPlacement.BelowInventoryLeft ? settings[0] : settings[3];
-            _panel.position = new Vector3(corner.x, corner.y - Gap * gap, corner.z);
+            var corner = _placement == PanelPlacement.BelowInventoryLeft ? mainCorners[0] : mainCorners[3];
+            _panel.position = new Vector3(corner.x, corner.y - Gap * mainScale, corner.z);
         }
 
         void UpdateElements(Inventory inventory)
@@ -290,7 +290,7 @@ namespace FenreNix.EquipmentSlots.Slots
         }
 
         public static readonly SlotPanel EquipmentPanel = new SlotPanel(
-            Equipment.EquipmentStorage.Get, 2, 4, PanelPlacement.RightOfInventory,
+            Equipment.EquipmentStorage.Get, Equipment.EquipmentStorage.Columns, Equipment.EquipmentStorage.Rows, PanelPlacement.RightOfInventory,
             slotLabels: Equipment.EquipmentStorage.Titles);
 
         public static readonly SlotPanel QuiverPanel = new SlotPanel(
