@@ -71,7 +71,7 @@ namespace FenreNix.QuickStack
             LockBinding = KeyBindingsBridge.Register(this, LockShortcut, "Lock or unlock an item (click it)");
 
             new Harmony(PluginGuid).PatchAll();
-            Log.LogInfo($"Nathans Quick Stack {PluginVersion} loaded");
+            Log.LogInfo($"{PluginName} {PluginVersion} loaded");
         }
     }
 
